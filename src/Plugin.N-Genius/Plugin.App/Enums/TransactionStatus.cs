@@ -1,0 +1,14 @@
+namespace Plugin.App.Enums
+{
+    public enum TransactionStatus
+    {
+        New,
+        Process,
+        Update,
+        Success,
+        FailedProcess,
+        FailedProcessNext,
+        Failed,
+        Canceling
+    }
+}

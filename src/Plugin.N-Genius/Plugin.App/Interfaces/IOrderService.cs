@@ -1,0 +1,9 @@
+using System;
+
+namespace Plugin.App.Interfaces
+{
+    internal interface IOrderService 
+    {
+        T GetExternalData<T>(Guid orderId, string key);
+    }
+}
