@@ -1,4 +1,5 @@
 using System.Reactive.Disposables;
+using System.Reactive.Disposables.Fluent;
 using Plugin.App.Interfaces;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Interfaces;

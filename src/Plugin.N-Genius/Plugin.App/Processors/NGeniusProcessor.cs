@@ -21,6 +21,7 @@ using Serilog;
 using System;
 using System.Linq;
 using System.Reactive.Disposables;
+using System.Reactive.Disposables.Fluent;
 using System.Threading;
 using Resto.Front.Api.Data.Organization;
 
@@ -142,7 +143,7 @@ namespace Plugin.App.Processors
                 throw new Exception(error.Message);
             }
 
-            if (transaction.ResultCode is not null and not ResultCode.OK)
+            if (transaction.ResultCode is not null and not ResultCode.Ok)
             {
                 throw new NGeniusPaymentCardException(transaction.ResultCodeDescription, transaction.ResultCodeDescription);
             }

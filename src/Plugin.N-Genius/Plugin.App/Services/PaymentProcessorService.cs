@@ -300,7 +300,7 @@ namespace Plugin.App.Services
                 Transaction = new Clients.NGenius.Models.Transaction
                 {
                     Amount  = ((int) (data.Amount * 100)).ToString(),
-                    Type    = Clients.NGenius.Enums.TransactionType.Sale,
+                    Type    = Clients.NGenius.Enums.TransactionType.SALE,
                     Success = false,
                     Sourceid = _operationService.GetSourceId()
                 },

@@ -1,0 +1,7 @@
+namespace Clients.NGenius.Enums
+{
+    public enum ReportType
+    {
+        Z
+    }
+}

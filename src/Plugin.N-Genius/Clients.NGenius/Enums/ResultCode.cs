@@ -1,0 +1,8 @@
+namespace Clients.NGenius.Enums
+{
+    public enum ResultCode
+    {
+        Ok,
+        Declined
+    }
+}

@@ -1,0 +1,9 @@
+namespace Clients.NGenius.Enums
+{
+    public enum TransactionType
+    {
+        SALE,
+        REFUND,
+        VOIDORREFUND
+    }
+}

@@ -1,0 +1,11 @@
+using Resto.Front.Api.UI;
+
+namespace Plugin.App.Wpf.ViewModels
+{
+    public class ConfigurationViewModel
+    {
+        public ConfigurationViewModel(IViewManager viewManager)
+        {
+        }
+    }
+}
