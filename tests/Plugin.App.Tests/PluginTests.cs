@@ -82,6 +82,48 @@ namespace Plugin.App.Tests
             Assert.DoesNotContain("terminal:", _log.ToString());
         }
 
+        [Fact]
+        public void Refund_credits_the_card_and_removes_the_kept_result()
+        {
+            Start();
+            var order = AddPayment(12.50m);
+            _front.Pay(order);
+
+            _front.ReturnPayment(order);
+
+            Assert.Contains("terminal: REFUND 1250 Approved, balance 100000", _log.ToString());
+            Assert.Equal(2, _log.ToString().Split("SetInfoForReports: 411111******1111 VISA").Length - 1);
+            Assert.Null(_front.TryGetOrderExternalDataByKey(order, "NGeniusPayment"));
+        }
+
+        [Fact]
+        public void Refund_declined_by_the_terminal_fails_and_keeps_the_result()
+        {
+            Start();
+            var order = AddPayment(12.50m);
+            _front.Pay(order);
+            _terminal.Dispose();
+            _terminal = new Terminal(_port, 100000, _output);
+
+            var exception = Assert.ThrowsAny<Exception>(() => _front.ReturnPayment(order));
+
+            Assert.Equal("No approved sale for this refund", exception.Message);
+            Assert.NotNull(_front.TryGetOrderExternalDataByKey(order, "NGeniusPayment"));
+        }
+
+        [Fact]
+        public void Closing_the_cafe_session_takes_the_Z_report()
+        {
+            Start();
+            _front.Pay(AddPayment(12.50m));
+
+            _front.CloseCafeSession();
+            _front.CloseCafeSession();
+
+            Assert.Contains("terminal: Z report: 1 sales 1250, 0 refunds 0", _log.ToString());
+            Assert.Contains("terminal: Z report: 0 sales 0, 0 refunds 0", _log.ToString());
+        }
+
         public void Dispose()
         {
             _plugin?.Dispose();
