@@ -1,7 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
+using Autofac;
+using Clients.NGenius;
+using Clients.NGenius.Models;
 using NGeniusTerminal;
-using Plugin.App;
+using Plugin.App.Enums;
+using Plugin.App.Wpf.ViewModels;
+using Plugin.Sdk.Wpf.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Exceptions;
@@ -122,6 +128,65 @@ namespace Plugin.App.Tests
 
             Assert.Contains("terminal: Z report: 1 sales 1250, 0 refunds 0", _log.ToString());
             Assert.Contains("terminal: Z report: 0 sales 0, 0 refunds 0", _log.ToString());
+        }
+
+        [Fact]
+        public void Terminal_error_answer_reaches_the_caller_as_its_error_message()
+        {
+            using var terminal = new Terminal(_port, 0, _output);
+            var client = new NGeniusClient(new NGeniusConfiguration { Address = $"http://127.0.0.1:{_port}/" });
+
+            var (transaction, error) = client.UpdateTransaction(new Transaction());
+
+            Assert.Null(transaction);
+            Assert.Equal(203, error.Status);
+            Assert.Equal("Nothing to update", error.Message);
+        }
+
+        private static object OpenDialog =>
+            Plugin.Sdk.Wpf.PluginContext.Container.Resolve<DialogService>().OpenDialog;
+
+        [Fact]
+        public void Saved_configuration_sends_the_next_payment_and_refund_to_the_new_terminal()
+        {
+            Start();
+            var secondLog = new StringWriter();
+            var secondPort = Terminal.FreePort();
+            using var second = new Terminal(secondPort, 100000, TextWriter.Synchronized(secondLog));
+
+            _front.PressButton("N-Genius: Configuration");
+            var configuration = (ConfigurationViewModel)OpenDialog;
+            configuration.Address = $"http://127.0.0.1:{secondPort}/";
+            configuration.Save();
+            var order = AddPayment(10m);
+            _front.Pay(order);
+            _front.ReturnPayment(order);
+
+            Assert.Contains($":{secondPort}/", File.ReadAllText(ConfigurationPath));
+            Assert.Contains("terminal: SALE 1000 Approved", secondLog.ToString());
+            Assert.Contains("terminal: REFUND 1000 Approved", secondLog.ToString());
+            Assert.DoesNotContain("terminal:", _log.ToString());
+        }
+
+        [Fact]
+        public void Tip_entered_on_the_keypad_is_charged_with_the_payment_and_added_to_the_order()
+        {
+            Start();
+            var order = _front.CreateOrder(20m);
+            _front.AddPayment(order, 0m);
+            var tips = (TipsViewModel)OpenDialog;
+            foreach (var content in new[] { "9", "C", "2", null, "5" })
+            {
+                tips.PressButton(tips.Buttons.Single(q => content is null
+                    ? q.Type == ButtonType.Separation
+                    : q.Content == content));
+            }
+
+            Assert.True(tips.Apply());
+            _front.Pay(order);
+
+            Assert.Contains("terminal: SALE 2250 Approved", _log.ToString());
+            Assert.Equal(2.5m, order.Donations.Single().Sum);
         }
 
         public void Dispose()
