@@ -45,7 +45,8 @@ namespace Clients.NGenius
         {
             try
             {
-                var content = new StringContent(JsonConvert.SerializeObject(transaction, JsonSettings), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(transaction, JsonSettings), Encoding.UTF8,
+                    "application/json");
                 var response = HttpClient.PostAsync(new Uri(new Uri(_configuration.Address), path), content)
                     .GetAwaiter().GetResult();
                 var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();

@@ -48,8 +48,8 @@ namespace Plugin.App
             builder.RegisterAssemblyTypes(assembly).Where(t => t.Name.EndsWith("Service"))
                 .AsImplementedInterfaces().SingleInstance();
             builder.RegisterAssemblyTypes(assembly).Where(t => t.Name.EndsWith("ViewModel"));
-            var precreation = assembly.GetTypes().Where(t => t.IsDefined(typeof(PrecreationAttribute), false)).ToList();
-            builder.RegisterTypes(precreation.ToArray()).SingleInstance();
+            var precreation = assembly.GetTypes().Where(t => t.IsDefined(typeof(PrecreationAttribute), false)).ToArray();
+            builder.RegisterTypes(precreation).SingleInstance();
             _container = builder.Build();
 
             Plugin.Sdk.Wpf.PluginContext.Container = _container;

@@ -31,14 +31,17 @@ namespace Plugin.App.Services
         {
             var paymentType = _paymentService.GetPayment("NGeniusPayment");
             var donationType = operationService.GetDonationTypesCompatibleWith(operationService.GetOrderById(orderId))
-                .FirstOrDefault(q => q.Name.ToContains("N-Genius: Tips") && q.PaymentTypes.Any(p => p.Id == paymentType.Id));
+                .FirstOrDefault(q => q.Name.ToContains("N-Genius: Tips") &&
+                                     q.PaymentTypes.Any(p => p.Id == paymentType.Id));
             if (donationType is null)
             {
                 return false;
             }
 
             _tipsInformation = new TipsInformation
-                { OrderId = orderId, DonationType = donationType, PaymentType = paymentType };
+            {
+                OrderId = orderId, DonationType = donationType, PaymentType = paymentType
+            };
             return true;
         }
 
