@@ -5,7 +5,9 @@ using Autofac;
 using Clients.NGenius;
 using Clients.NGenius.Models;
 using NGeniusTerminal;
+using LazyCache;
 using Plugin.App.Enums;
+using Plugin.App.Services;
 using Plugin.App.Wpf.ViewModels;
 using Plugin.Sdk.Wpf.Services;
 using Resto.Front.Api;
@@ -187,6 +189,34 @@ namespace Plugin.App.Tests
 
             Assert.Contains("terminal: SALE 2250 Approved", _log.ToString());
             Assert.Equal(2.5m, order.Donations.Single().Sum);
+        }
+
+        [Fact]
+        public void Tip_entered_for_one_order_is_not_added_to_another_order_paid_first()
+        {
+            Start();
+            var other = AddPayment(10m);
+            var order = _front.CreateOrder(20m);
+            _front.AddPayment(order, 0m);
+            var tips = (TipsViewModel)OpenDialog;
+            tips.PressButton(tips.Buttons.Single(q => q.Content == "3"));
+            tips.Apply();
+
+            _front.Pay(other);
+            _front.Pay(order);
+
+            Assert.Empty(other.Donations);
+            Assert.Contains("terminal: SALE 1000 Approved", _log.ToString());
+            Assert.Equal(3m, order.Donations.Single().Sum);
+        }
+
+        [Fact]
+        public void Payment_key_that_no_payment_type_has_gives_no_payment_type()
+        {
+            var front = new InMemoryFront(new StringReader(""), _output);
+            var service = new PaymentService(new CachingService(), front, Serilog.Core.Logger.None);
+
+            Assert.Null(service.GetPayment("OtherPayment"));
         }
 
         public void Dispose()

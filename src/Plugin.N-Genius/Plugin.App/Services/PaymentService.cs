@@ -37,7 +37,7 @@ namespace Plugin.App.Services
                     }
                 });
                 
-                _logger.Information($"Add payment type [{result.Name}] to cache");
+                _logger.Information($"Add payment type [{result?.Name}] to cache");
 
                 return result;
             });

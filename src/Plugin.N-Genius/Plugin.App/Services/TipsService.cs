@@ -49,7 +49,7 @@ namespace Plugin.App.Services
         {
             try
             {
-                if (_tipsInformation != null)
+                if (_tipsInformation != null && _tipsInformation.OrderId == orderId)
                 {
                     var order = operationService.GetOrderById(orderId);
 
@@ -79,7 +79,7 @@ namespace Plugin.App.Services
         {
             try
             {
-                if (_tipsInformation != null)
+                if (_tipsInformation != null && _tipsInformation.OrderId == orderId)
                 {
                     _tipsInformation.TipAmount = tipsAmount;
                     _logger.Information("Add amount tip {0} to order {1}", tipsAmount, orderId);
