@@ -22,7 +22,7 @@ namespace Plugin.App.EventHandlers
             _logger = logger;
             _viewService = viewService;
             operationService.AddButtonToPluginsMenu("N-Genius: Configuration",
-                    (args) => _viewService.ShowConfiguration(args.Item1))
+                    (args) => _viewService.ShowConfiguration(args.vm))
                 .DisposeWith(_disposable);
         }
 
