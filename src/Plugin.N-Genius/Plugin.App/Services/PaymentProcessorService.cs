@@ -64,7 +64,7 @@ namespace Plugin.App.Services
                 data => data.Status is TransactionStatus.Success or TransactionStatus.Failed);
         }
 
-        private static void SetTransactionError(in TransactionPipelineData data, 
+        private static void SetTransactionError(TransactionPipelineData data, 
             Clients.NGenius.Models.ErrorMessage error)
         {
             data.Exception = error.Status == 300 ? new NGeniusNotConnectionException(error.Message) : new Exception(error.Message);
@@ -84,7 +84,7 @@ namespace Plugin.App.Services
 
             if (error is { })
             {
-                SetTransactionError(in data, error);
+                SetTransactionError(data, error);
                 return data;
             }
 
@@ -93,7 +93,7 @@ namespace Plugin.App.Services
                 (transaction, error) = _client.ResultTransaction(data.Transaction.Sourceid);
                 if (error is { })
                 {
-                    SetTransactionError(in data, error);
+                    SetTransactionError(data, error);
                     return data;
                 }
 
@@ -227,7 +227,7 @@ namespace Plugin.App.Services
 
             if (error is { })
             {
-                SetTransactionError(in data, error);
+                SetTransactionError(data, error);
                 return data;
             }
 
