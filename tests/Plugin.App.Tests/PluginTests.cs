@@ -19,7 +19,10 @@ using Xunit;
 
 namespace Plugin.App.Tests
 {
-    /// <summary>The jobs, through the plug-in started as iikoFront starts it, on the terminal stand-in.</summary>
+    /// <summary>
+    /// Payments, refunds, the Z report, configuration and tips, through the plug-in started as iikoFront starts it,
+    /// on the terminal stand-in.
+    /// </summary>
     public sealed class PluginTests : IDisposable
     {
         private readonly StringWriter _log = new StringWriter();
