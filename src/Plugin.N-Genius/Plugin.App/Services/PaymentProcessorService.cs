@@ -11,7 +11,6 @@ using Plugin.App.Models;
 using Resto.Front.Api;
 using Resto.Front.Api.UI;
 using Serilog;
-using TransactionStatus = Plugin.App.Enums.TransactionStatus;
 
 namespace Plugin.App.Services
 {
